@@ -1,17 +1,23 @@
-// Stand-in for a platform view handler: it connects a view to "the screen" so that the view
-// counts as shown (handler-changed hooks run, the page is platform enabled); there is no native
-// view behind it.
+// Stand-in for a platform handler of a view or a window: it connects the element to "the screen"
+// so that it counts as shown (handler-changed hooks run); there is no native view behind it, only
+// the platform object the phone gives (a window's activity).
 namespace Device
 {
     public class DeviceViewHandler : IViewHandler
     {
-        public DeviceViewHandler(IMauiContext? mauiContext = null) => MauiContext = mauiContext;
+        private IElement? element;
 
-        public IView? VirtualView { get; private set; }
+        public DeviceViewHandler(IMauiContext? mauiContext = null, object? platformView = null)
+        {
+            MauiContext = mauiContext;
+            PlatformView = platformView;
+        }
 
-        IElement? IElementHandler.VirtualView => VirtualView;
+        public IView? VirtualView => element as IView;
 
-        public object? PlatformView => VirtualView;
+        IElement? IElementHandler.VirtualView => element;
+
+        public object? PlatformView { get; }
 
         public object? ContainerView => null;
 
@@ -21,7 +27,7 @@ namespace Device
 
         public void SetMauiContext(IMauiContext mauiContext) => MauiContext = mauiContext;
 
-        public void SetVirtualView(IElement view) => VirtualView = (IView)view;
+        public void SetVirtualView(IElement view) => element = view;
 
         public void UpdateValue(string property)
         {
@@ -31,7 +37,7 @@ namespace Device
         {
         }
 
-        public void DisconnectHandler() => VirtualView = null;
+        public void DisconnectHandler() => element = null;
 
         public Size GetDesiredSize(double widthConstraint, double heightConstraint) => Size.Zero;
 

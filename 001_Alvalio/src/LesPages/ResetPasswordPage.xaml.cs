@@ -54,7 +54,7 @@ namespace Alvalio.LesPages
                 // Appel à l'API pour réinitialiser le mot de passe
                 var resetResult = await _authService.ResetPasswordAsync(userEmail, newPassword, code);
 
-                if (resetResult.success)
+                if (resetResult.Success)
                 {
                     await DisplayAlert("Succès", "Mot de passe réinitialisé avec succès.", "OK");
                     // Pushed on top of this page, so back navigation can return to the reset form.
@@ -63,7 +63,7 @@ namespace Alvalio.LesPages
                 else
                 {
                     // Shows the service's message as it is, with no fallback text.
-                    await DisplayAlert("Erreur", resetResult.message, "OK");
+                    await DisplayAlert("Erreur", resetResult.ErrorMessage, "OK");
                 }
             });
         }

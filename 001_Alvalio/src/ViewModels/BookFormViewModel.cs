@@ -1,0 +1,129 @@
+using System.Globalization;
+using System.Windows.Input;
+using Alvalio.Models;
+using Alvalio.Services;
+using MvvmHelpers.Commands;
+
+namespace Alvalio.ViewModels;
+
+/// <summary>
+/// The add form: the book's fields and its three files picked on the phone.
+/// </summary>
+public class BookFormViewModel : MvvmHelpers.BaseViewModel
+{
+    private readonly BookService _bookService = new BookService();
+    private string _authorName;
+    private string _description;
+    private string _price;
+    private string _coverUrl;
+    private string _fileUrl;
+    private string _extractFileUrl;
+    private bool _isLoading;
+    private FileResult? _coverFile;
+    private FileResult? _bookFile;
+    private FileResult? _extractFile;
+
+    public BookFormViewModel()
+    {
+        SelectCoverFileCommand = new AsyncCommand(async () => { _coverFile = await PickFileAsync(FilePickerFileType.Images) ?? _coverFile; CoverUrl = _coverFile?.FileName; });
+        SelectBookFileCommand = new AsyncCommand(async () => { _bookFile = await PickFileAsync(FilePickerFileType.Pdf) ?? _bookFile; FileUrl = _bookFile?.FileName; });
+        SelectExtractFileCommand = new AsyncCommand(async () => { _extractFile = await PickFileAsync(FilePickerFileType.Pdf) ?? _extractFile; ExtractFileUrl = _extractFile?.FileName; });
+        AddBookCommand = new AsyncCommand(AddBookAsync);
+    }
+
+    public string AuthorName { get => _authorName; set => SetProperty(ref _authorName, value); }
+    public string Description { get => _description; set => SetProperty(ref _description, value); }
+    public string Price { get => _price; set => SetProperty(ref _price, value); }
+    public string CoverUrl { get => _coverUrl; set => SetProperty(ref _coverUrl, value); }
+    public string FileUrl { get => _fileUrl; set => SetProperty(ref _fileUrl, value); }
+    public string ExtractFileUrl { get => _extractFileUrl; set => SetProperty(ref _extractFileUrl, value); }
+
+    public bool IsLoading
+    {
+        get => _isLoading;
+        set
+        {
+            SetProperty(ref _isLoading, value);
+            OnPropertyChanged(nameof(IsNotLoading));
+        }
+    }
+
+    public bool IsNotLoading => !IsLoading;
+
+    public ICommand SelectCoverFileCommand { get; }
+    public ICommand SelectBookFileCommand { get; }
+    public ICommand SelectExtractFileCommand { get; }
+    public ICommand AddBookCommand { get; }
+
+    /// <summary>
+    /// The picked file, or null when the user picked none.
+    /// </summary>
+    internal static async Task<FileResult?> PickFileAsync(FilePickerFileType fileType)
+    {
+        return await FilePicker.Default.PickAsync(new PickOptions { FileTypes = fileType });
+    }
+
+    /// <summary>
+    /// A price typed with a comma or a point; blank is free.
+    /// </summary>
+    internal static bool TryParsePrice(string? text, out decimal price)
+    {
+        price = 0;
+        return string.IsNullOrWhiteSpace(text)
+            || (decimal.TryParse(text.Trim().Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out price) && price >= 0);
+    }
+
+    /// <summary>
+    /// After a saved change: the alert, back to the library, and the library reloaded.
+    /// </summary>
+    internal static async Task ReturnToLibraryAsync(string message)
+    {
+        await Shell.Current.DisplayAlert("Succès", message, "OK");
+        await Shell.Current.Navigation.PopAsync();
+        if (Shell.Current.CurrentPage?.BindingContext is AuthorLibraryViewModel library)
+            await library.ReloadBooksAsync();
+    }
+
+    private async Task AddBookAsync()
+    {
+        if (string.IsNullOrWhiteSpace(Title))
+        {
+            await Shell.Current.DisplayAlert("Erreur", "Le titre du livre est obligatoire.", "OK");
+            return;
+        }
+
+        if (!TryParsePrice(Price, out var price))
+        {
+            await Shell.Current.DisplayAlert("Erreur", "Le prix doit être un nombre positif.", "OK");
+            return;
+        }
+
+        if (_bookFile == null)
+        {
+            await Shell.Current.DisplayAlert("Erreur", "Sélectionnez le fichier PDF du livre.", "OK");
+            return;
+        }
+
+        IsLoading = true;
+        try
+        {
+            var book = new BookUploadModel
+            {
+                Title = Title.Trim(),
+                Description = Description,
+                AuthorName = AuthorName,
+                Price = price,
+                BookFile = await _bookFile.OpenReadAsync(),
+                ExtractFile = _extractFile == null ? null : await _extractFile.OpenReadAsync(),
+                CoverFile = _coverFile == null ? null : await _coverFile.OpenReadAsync(),
+            };
+
+            if (await _bookService.AddBookAsync(book, Preferences.Get("UserToken", string.Empty)))
+                await ReturnToLibraryAsync("Le livre a été ajouté.");
+        }
+        finally
+        {
+            IsLoading = false;
+        }
+    }
+}

@@ -1,0 +1,88 @@
+using System.Windows.Input;
+using Alvalio.Models;
+using Alvalio.Services;
+using MvvmHelpers.Commands;
+
+namespace Alvalio.ViewModels;
+
+/// <summary>
+/// The edit form: the book's fields, bound straight to the book, and the files to replace; a file
+/// not picked keeps the stored one.
+/// </summary>
+public class EditBookViewModel : MvvmHelpers.BaseViewModel
+{
+    private readonly BookService _bookService = new BookService();
+    private string _bookFileName;
+    private string _extractFileName;
+    private string _coverFileName;
+    private bool _isLoading;
+    private FileResult? _bookFile;
+    private FileResult? _extractFile;
+    private FileResult? _coverFile;
+
+    public EditBookViewModel(Book book)
+    {
+        Book = book;
+        PickBookFileCommand = new AsyncCommand(async () => { _bookFile = await BookFormViewModel.PickFileAsync(FilePickerFileType.Pdf) ?? _bookFile; BookFileName = _bookFile?.FileName; });
+        PickExtractFileCommand = new AsyncCommand(async () => { _extractFile = await BookFormViewModel.PickFileAsync(FilePickerFileType.Pdf) ?? _extractFile; ExtractFileName = _extractFile?.FileName; });
+        PickCoverFileCommand = new AsyncCommand(async () => { _coverFile = await BookFormViewModel.PickFileAsync(FilePickerFileType.Images) ?? _coverFile; CoverFileName = _coverFile?.FileName; });
+        UpdateBookCommand = new AsyncCommand(UpdateBookAsync);
+    }
+
+    public Book Book { get; }
+
+    public string BookFileName { get => _bookFileName; set => SetProperty(ref _bookFileName, value); }
+    public string ExtractFileName { get => _extractFileName; set => SetProperty(ref _extractFileName, value); }
+    public string CoverFileName { get => _coverFileName; set => SetProperty(ref _coverFileName, value); }
+
+    public bool IsLoading
+    {
+        get => _isLoading;
+        set
+        {
+            SetProperty(ref _isLoading, value);
+            OnPropertyChanged(nameof(IsNotLoading));
+        }
+    }
+
+    public bool IsNotLoading => !IsLoading;
+
+    public ICommand PickBookFileCommand { get; }
+    public ICommand PickExtractFileCommand { get; }
+    public ICommand PickCoverFileCommand { get; }
+    public ICommand UpdateBookCommand { get; }
+
+    private async Task UpdateBookAsync()
+    {
+        if (string.IsNullOrWhiteSpace(Book.Title))
+        {
+            await Shell.Current.DisplayAlert("Erreur", "Le titre du livre est obligatoire.", "OK");
+            return;
+        }
+
+        IsLoading = true;
+        try
+        {
+            var update = new BookUpdateModel
+            {
+                Id = Book.Id,
+                Title = Book.Title.Trim(),
+                Description = Book.Description,
+                AuthorName = Book.AuthorName,
+                Price = Book.Price,
+                BookFile = _bookFile == null ? null : await _bookFile.OpenReadAsync(),
+                ExtractFile = _extractFile == null ? null : await _extractFile.OpenReadAsync(),
+                CoverFile = _coverFile == null ? null : await _coverFile.OpenReadAsync(),
+            };
+
+            if (await _bookService.UpdateBookAsync(update))
+                await BookFormViewModel.ReturnToLibraryAsync("Le livre a été modifié.");
+            else
+                await Shell.Current.DisplayAlert("Erreur", "La modification a échoué.", "OK");
+        }
+        finally
+        {
+            IsLoading = false;
+        }
+    }
+}
