@@ -117,7 +117,8 @@ namespace Device
         /// <summary>Types into the field whose placeholder (or picker title) holds the name; a picker takes the item that shows the text.</summary>
         public bool Type(string field, string text)
         {
-            foreach (var element in Elements())
+            // A field named exactly so comes before one whose name only holds the text.
+            foreach (var element in Elements().OrderBy(e => Name(e) == field ? 0 : 1))
             {
                 switch (element)
                 {
@@ -138,6 +139,15 @@ namespace Device
             }
             return false;
         }
+
+        private static string? Name(Element element) => element switch
+        {
+            SearchBar search => search.Placeholder,
+            Entry entry => entry.Placeholder,
+            Editor editor => editor.Placeholder,
+            Picker picker => picker.Title,
+            _ => null,
+        };
 
         /// <summary>The back button: the page's own back command, else the previous page.</summary>
         public async Task BackAsync()
