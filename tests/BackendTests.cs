@@ -46,6 +46,7 @@ public sealed class BackendHost : IAsyncDisposable
         var form = new MultipartFormDataContent
         {
             { new StringContent(title), "Title" },
+            { new StringContent("Awa Diop"), "AuthorName" },
             { new StringContent(price.ToString()), "Price" },
             { new ByteArrayContent("%PDF-book"u8.ToArray()), "BookFile", "book.pdf" },
             { new ByteArrayContent("%PDF-extract"u8.ToArray()), "ExtractFile", "extract.pdf" },

@@ -361,7 +361,8 @@ public static class BackendServer
                     return Fail(404, "Paiement introuvable.");
                 if (purchase.Paid)
                     return Results.Redirect("alvalio://merci");
-                return Results.Content($"<html><body><h1>Paiement en attente</h1><p>{purchase.Amount} FCFA</p></body></html>", "text/html; charset=utf-8");
+                // The page asks to be loaded again each second, as a payment page that waits does.
+                return Results.Content($"<html><head><meta http-equiv=\"refresh\" content=\"1\"></head><body><h1>Paiement en attente</h1><p>{purchase.Amount} FCFA</p></body></html>", "text/html; charset=utf-8");
             }
         });
 

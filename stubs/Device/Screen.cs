@@ -39,7 +39,11 @@ namespace Device
             {
                 var views = ItemViews(list);
                 if (views.Count == 0 && list.EmptyView is View empty)
+                {
+                    // The platform shows the empty view inside the list, in the list's binding context.
+                    empty.Parent ??= list;
                     Walk(empty, elements);
+                }
                 else if (views.Count == 0 && list.EmptyView is string text)
                     elements.Add(new Label { Text = text });
                 foreach (var view in views)
