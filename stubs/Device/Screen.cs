@@ -99,7 +99,14 @@ namespace Device
                 ((IMenuItemController)toolbarItem).Activate();
                 return true;
             }
-            var element = Elements().FirstOrDefault(e => TextOf(e) is string shown && shown.Contains(text, StringComparison.OrdinalIgnoreCase) && e is not InputView);
+            if (Window?.Page is Shell shell && shell.CurrentItem?.Items.FirstOrDefault(t => t.Title == text) is ShellSection tab)
+            {
+                shell.CurrentItem.CurrentItem = tab;
+                return true;
+            }
+            // What shows exactly the text comes before what only holds it.
+            var element = Elements().Where(e => TextOf(e) is string shown && shown.Contains(text, StringComparison.OrdinalIgnoreCase) && e is not InputView)
+                .OrderBy(e => TextOf(e) == text ? 0 : 1).FirstOrDefault();
             return element != null && Tap(element);
         }
 
@@ -121,8 +128,16 @@ namespace Device
         /// <summary>Types into the field whose placeholder (or picker title) holds the name; a picker takes the item that shows the text.</summary>
         public bool Type(string field, string text)
         {
-            // A field named exactly so comes before one whose name only holds the text.
-            foreach (var element in Elements().OrderBy(e => Name(e) == field ? 0 : 1))
+            // A field named exactly so comes before one whose name only holds the text; a field
+            // with no name of its own takes the label just above it.
+            var elements = Elements();
+            var labelled = elements.SkipWhile(e => !(e is Label label && label.Text == field)).Skip(1).FirstOrDefault(e => e is InputView);
+            if (labelled is InputView input)
+            {
+                input.Text = text;
+                return true;
+            }
+            foreach (var element in elements.OrderBy(e => Name(e) == field ? 0 : 1))
             {
                 switch (element)
                 {

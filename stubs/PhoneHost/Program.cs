@@ -54,6 +54,8 @@ void Show()
     if (page is Page shown)
         foreach (var item in shown.ToolbarItems)
             Console.WriteLine($"  [menu] {item.Text}");
+    if (phone.Window?.Page is Shell { CurrentItem.Items.Count: > 1 } shell)
+        Console.WriteLine("  " + string.Join("  ", shell.CurrentItem.Items.Select(t => $"[tab] {t.Title}")));
     foreach (var element in phone.Elements())
     {
         var text = Phone.TextOf(element);

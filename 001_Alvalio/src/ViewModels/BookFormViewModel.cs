@@ -25,9 +25,9 @@ public class BookFormViewModel : MvvmHelpers.BaseViewModel
 
     public BookFormViewModel()
     {
-        SelectCoverFileCommand = new AsyncCommand(async () => { _coverFile = await PickFileAsync(FilePickerFileType.Images) ?? _coverFile; CoverUrl = _coverFile?.FileName; });
-        SelectBookFileCommand = new AsyncCommand(async () => { _bookFile = await PickFileAsync(FilePickerFileType.Pdf) ?? _bookFile; FileUrl = _bookFile?.FileName; });
-        SelectExtractFileCommand = new AsyncCommand(async () => { _extractFile = await PickFileAsync(FilePickerFileType.Pdf) ?? _extractFile; ExtractFileUrl = _extractFile?.FileName; });
+        SelectCoverFileCommand = new AsyncCommand(async () => { _coverFile = await PickFileAsync("Image de couverture") ?? _coverFile; CoverUrl = _coverFile?.FileName; });
+        SelectBookFileCommand = new AsyncCommand(async () => { _bookFile = await PickFileAsync("Fichier PDF du livre") ?? _bookFile; FileUrl = _bookFile?.FileName; });
+        SelectExtractFileCommand = new AsyncCommand(async () => { _extractFile = await PickFileAsync("Extrait du livre") ?? _extractFile; ExtractFileUrl = _extractFile?.FileName; });
         AddBookCommand = new AsyncCommand(AddBookAsync);
     }
 
@@ -58,9 +58,9 @@ public class BookFormViewModel : MvvmHelpers.BaseViewModel
     /// <summary>
     /// The picked file, or null when the user picked none.
     /// </summary>
-    internal static async Task<FileResult?> PickFileAsync(FilePickerFileType fileType)
+    internal static async Task<FileResult?> PickFileAsync(string pickerTitle)
     {
-        return await FilePicker.Default.PickAsync(new PickOptions { FileTypes = fileType });
+        return await FilePicker.Default.PickAsync(new PickOptions { PickerTitle = pickerTitle });
     }
 
     /// <summary>
@@ -113,9 +113,9 @@ public class BookFormViewModel : MvvmHelpers.BaseViewModel
                 Description = Description,
                 AuthorName = AuthorName,
                 Price = price,
-                BookFile = await _bookFile.OpenReadAsync(),
-                ExtractFile = _extractFile == null ? null : await _extractFile.OpenReadAsync(),
-                CoverFile = _coverFile == null ? null : await _coverFile.OpenReadAsync(),
+                BookFile = File.OpenRead(_bookFile.FullPath),
+                ExtractFile = _extractFile == null ? null : File.OpenRead(_extractFile.FullPath),
+                CoverFile = _coverFile == null ? null : File.OpenRead(_coverFile.FullPath),
             };
 
             if (await _bookService.AddBookAsync(book, Preferences.Get("UserToken", string.Empty)))

@@ -23,9 +23,9 @@ public class EditBookViewModel : MvvmHelpers.BaseViewModel
     public EditBookViewModel(Book book)
     {
         Book = book;
-        PickBookFileCommand = new AsyncCommand(async () => { _bookFile = await BookFormViewModel.PickFileAsync(FilePickerFileType.Pdf) ?? _bookFile; BookFileName = _bookFile?.FileName; });
-        PickExtractFileCommand = new AsyncCommand(async () => { _extractFile = await BookFormViewModel.PickFileAsync(FilePickerFileType.Pdf) ?? _extractFile; ExtractFileName = _extractFile?.FileName; });
-        PickCoverFileCommand = new AsyncCommand(async () => { _coverFile = await BookFormViewModel.PickFileAsync(FilePickerFileType.Images) ?? _coverFile; CoverFileName = _coverFile?.FileName; });
+        PickBookFileCommand = new AsyncCommand(async () => { _bookFile = await BookFormViewModel.PickFileAsync("Fichier PDF du livre") ?? _bookFile; BookFileName = _bookFile?.FileName; });
+        PickExtractFileCommand = new AsyncCommand(async () => { _extractFile = await BookFormViewModel.PickFileAsync("Extrait du livre") ?? _extractFile; ExtractFileName = _extractFile?.FileName; });
+        PickCoverFileCommand = new AsyncCommand(async () => { _coverFile = await BookFormViewModel.PickFileAsync("Image de couverture") ?? _coverFile; CoverFileName = _coverFile?.FileName; });
         UpdateBookCommand = new AsyncCommand(UpdateBookAsync);
     }
 
@@ -70,9 +70,9 @@ public class EditBookViewModel : MvvmHelpers.BaseViewModel
                 Description = Book.Description,
                 AuthorName = Book.AuthorName,
                 Price = Book.Price,
-                BookFile = _bookFile == null ? null : await _bookFile.OpenReadAsync(),
-                ExtractFile = _extractFile == null ? null : await _extractFile.OpenReadAsync(),
-                CoverFile = _coverFile == null ? null : await _coverFile.OpenReadAsync(),
+                BookFile = _bookFile == null ? null : File.OpenRead(_bookFile.FullPath),
+                ExtractFile = _extractFile == null ? null : File.OpenRead(_extractFile.FullPath),
+                CoverFile = _coverFile == null ? null : File.OpenRead(_coverFile.FullPath),
             };
 
             if (await _bookService.UpdateBookAsync(update))
