@@ -154,7 +154,7 @@ public class ToolbarTests
         {
             PlatformTouch.Tap(bar, new Point(176, 28));
             Layout(bar, 200, 56);
-            Assert.True(bar.IsMoreItemPopupOpen);
+            Assert.True(bar.Children.OfType<MoreItemsLayout>().Any());
         }
 
         Open();
@@ -164,16 +164,16 @@ public class ToolbarTests
         PlatformTouch.Tap(bar, new Point(100, 56 + 40 + 20));
         Assert.Equal(new[] { "I4" }, taps);
         Assert.True(((DefaultToolbarItemView)items[4].DefaultView!).IsSelected);
-        Assert.False(bar.IsMoreItemPopupOpen);
+        Assert.False(bar.Children.OfType<MoreItemsLayout>().Any());
 
         Open();
         PlatformTouch.LongPress(bar, new Point(100, 56 + 81 + 20));
         Assert.Equal(new[] { "I5" }, longPresses);
-        Assert.False(bar.IsMoreItemPopupOpen);
+        Assert.False(bar.Children.OfType<MoreItemsLayout>().Any());
 
         Open();
         PlatformTouch.Tap(bar, new Point(100, 56 + 80));
         Assert.Single(taps);
-        Assert.False(bar.IsMoreItemPopupOpen);
+        Assert.False(bar.Children.OfType<MoreItemsLayout>().Any());
     }
 }

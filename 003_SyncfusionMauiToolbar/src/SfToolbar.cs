@@ -92,8 +92,6 @@ namespace Syncfusion.Maui.Toolbar
 		/// </summary>
 		public List<BaseToolbarItem>? MoreItems { get; private set; }
 
-		internal bool IsMoreItemPopupOpen => this.moreItemsPopup != null;
-
 		#endregion
 
 		#region Public Methods

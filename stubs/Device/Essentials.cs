@@ -157,7 +157,11 @@ namespace Device
         public Task<FileResult?> PickAsync(PickOptions? options = null) =>
             Task.FromResult(NextPicks.TryDequeue(out var path) ? new FileResult(path) : null);
 
-        public Task<IEnumerable<FileResult?>> PickMultipleAsync(PickOptions? options = null) =>
-            Task.FromResult<IEnumerable<FileResult?>>(NextPicks.Select(p => new FileResult(p)).ToList());
+        public Task<IEnumerable<FileResult?>> PickMultipleAsync(PickOptions? options = null)
+        {
+            var picked = NextPicks.Select(p => new FileResult(p)).ToList();
+            NextPicks.Clear();
+            return Task.FromResult<IEnumerable<FileResult?>>(picked);
+        }
     }
 }

@@ -9,7 +9,7 @@ namespace Alvalio.ViewModels;
 /// <summary>
 /// The add form: the book's fields and its three files picked on the phone.
 /// </summary>
-public class BookFormViewModel : MvvmHelpers.BaseViewModel
+public class BookFormViewModel : BookFilesViewModel
 {
     private readonly BookService _bookService = new BookService();
     private string _authorName;
@@ -18,7 +18,6 @@ public class BookFormViewModel : MvvmHelpers.BaseViewModel
     private string _coverUrl;
     private string _fileUrl;
     private string _extractFileUrl;
-    private bool _isLoading;
     private FileResult? _coverFile;
     private FileResult? _bookFile;
     private FileResult? _extractFile;
@@ -38,50 +37,19 @@ public class BookFormViewModel : MvvmHelpers.BaseViewModel
     public string FileUrl { get => _fileUrl; set => SetProperty(ref _fileUrl, value); }
     public string ExtractFileUrl { get => _extractFileUrl; set => SetProperty(ref _extractFileUrl, value); }
 
-    public bool IsLoading
-    {
-        get => _isLoading;
-        set
-        {
-            SetProperty(ref _isLoading, value);
-            OnPropertyChanged(nameof(IsNotLoading));
-        }
-    }
-
-    public bool IsNotLoading => !IsLoading;
-
     public ICommand SelectCoverFileCommand { get; }
     public ICommand SelectBookFileCommand { get; }
     public ICommand SelectExtractFileCommand { get; }
     public ICommand AddBookCommand { get; }
 
     /// <summary>
-    /// The picked file, or null when the user picked none.
-    /// </summary>
-    internal static async Task<FileResult?> PickFileAsync(string pickerTitle)
-    {
-        return await FilePicker.Default.PickAsync(new PickOptions { PickerTitle = pickerTitle });
-    }
-
-    /// <summary>
     /// A price typed with a comma or a point; blank is free.
     /// </summary>
-    internal static bool TryParsePrice(string? text, out decimal price)
+    private static bool TryParsePrice(string? text, out decimal price)
     {
         price = 0;
         return string.IsNullOrWhiteSpace(text)
             || (decimal.TryParse(text.Trim().Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out price) && price >= 0);
-    }
-
-    /// <summary>
-    /// After a saved change: the alert, back to the library, and the library reloaded.
-    /// </summary>
-    internal static async Task ReturnToLibraryAsync(string message)
-    {
-        await Shell.Current.DisplayAlert("Succès", message, "OK");
-        await Shell.Current.Navigation.PopAsync();
-        if (Shell.Current.CurrentPage?.BindingContext is AuthorLibraryViewModel library)
-            await library.ReloadBooksAsync();
     }
 
     private async Task AddBookAsync()
@@ -113,9 +81,9 @@ public class BookFormViewModel : MvvmHelpers.BaseViewModel
                 Description = Description,
                 AuthorName = AuthorName,
                 Price = price,
-                BookFile = File.OpenRead(_bookFile.FullPath),
-                ExtractFile = _extractFile == null ? null : File.OpenRead(_extractFile.FullPath),
-                CoverFile = _coverFile == null ? null : File.OpenRead(_coverFile.FullPath),
+                BookFile = Open(_bookFile),
+                ExtractFile = Open(_extractFile),
+                CoverFile = Open(_coverFile),
             };
 
             if (await _bookService.AddBookAsync(book, Preferences.Get("UserToken", string.Empty)))

@@ -9,13 +9,12 @@ namespace Alvalio.ViewModels;
 /// The edit form: the book's fields, bound straight to the book, and the files to replace; a file
 /// not picked keeps the stored one.
 /// </summary>
-public class EditBookViewModel : MvvmHelpers.BaseViewModel
+public class EditBookViewModel : BookFilesViewModel
 {
     private readonly BookService _bookService = new BookService();
     private string _bookFileName;
     private string _extractFileName;
     private string _coverFileName;
-    private bool _isLoading;
     private FileResult? _bookFile;
     private FileResult? _extractFile;
     private FileResult? _coverFile;
@@ -23,9 +22,9 @@ public class EditBookViewModel : MvvmHelpers.BaseViewModel
     public EditBookViewModel(Book book)
     {
         Book = book;
-        PickBookFileCommand = new AsyncCommand(async () => { _bookFile = await BookFormViewModel.PickFileAsync("Fichier PDF du livre") ?? _bookFile; BookFileName = _bookFile?.FileName; });
-        PickExtractFileCommand = new AsyncCommand(async () => { _extractFile = await BookFormViewModel.PickFileAsync("Extrait du livre") ?? _extractFile; ExtractFileName = _extractFile?.FileName; });
-        PickCoverFileCommand = new AsyncCommand(async () => { _coverFile = await BookFormViewModel.PickFileAsync("Image de couverture") ?? _coverFile; CoverFileName = _coverFile?.FileName; });
+        PickBookFileCommand = new AsyncCommand(async () => { _bookFile = await PickFileAsync("Fichier PDF du livre") ?? _bookFile; BookFileName = _bookFile?.FileName; });
+        PickExtractFileCommand = new AsyncCommand(async () => { _extractFile = await PickFileAsync("Extrait du livre") ?? _extractFile; ExtractFileName = _extractFile?.FileName; });
+        PickCoverFileCommand = new AsyncCommand(async () => { _coverFile = await PickFileAsync("Image de couverture") ?? _coverFile; CoverFileName = _coverFile?.FileName; });
         UpdateBookCommand = new AsyncCommand(UpdateBookAsync);
     }
 
@@ -34,18 +33,6 @@ public class EditBookViewModel : MvvmHelpers.BaseViewModel
     public string BookFileName { get => _bookFileName; set => SetProperty(ref _bookFileName, value); }
     public string ExtractFileName { get => _extractFileName; set => SetProperty(ref _extractFileName, value); }
     public string CoverFileName { get => _coverFileName; set => SetProperty(ref _coverFileName, value); }
-
-    public bool IsLoading
-    {
-        get => _isLoading;
-        set
-        {
-            SetProperty(ref _isLoading, value);
-            OnPropertyChanged(nameof(IsNotLoading));
-        }
-    }
-
-    public bool IsNotLoading => !IsLoading;
 
     public ICommand PickBookFileCommand { get; }
     public ICommand PickExtractFileCommand { get; }
@@ -70,13 +57,13 @@ public class EditBookViewModel : MvvmHelpers.BaseViewModel
                 Description = Book.Description,
                 AuthorName = Book.AuthorName,
                 Price = Book.Price,
-                BookFile = _bookFile == null ? null : File.OpenRead(_bookFile.FullPath),
-                ExtractFile = _extractFile == null ? null : File.OpenRead(_extractFile.FullPath),
-                CoverFile = _coverFile == null ? null : File.OpenRead(_coverFile.FullPath),
+                BookFile = Open(_bookFile),
+                ExtractFile = Open(_extractFile),
+                CoverFile = Open(_coverFile),
             };
 
             if (await _bookService.UpdateBookAsync(update))
-                await BookFormViewModel.ReturnToLibraryAsync("Le livre a été modifié.");
+                await ReturnToLibraryAsync("Le livre a été modifié.");
             else
                 await Shell.Current.DisplayAlert("Erreur", "La modification a échoué.", "OK");
         }
