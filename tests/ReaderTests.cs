@@ -20,6 +20,15 @@ public class ReaderTests
 
     static bool Shows(AppHost app, string button) => app.Phone.Elements().OfType<Button>().Any(b => b.Text == button);
 
+    static async Task OpenDetailsOf(AppHost app, string title)
+    {
+        app.Tap("Acheter un livre");
+        await app.UntilText(title);
+        app.Tap(title);
+        await app.UntilPage(Details);
+        await AppHost.Until(() => Shows(app, "Acheter le livre") || Shows(app, "Lire le livre"), "the details' buttons");
+    }
+
     static async Task Pay(AppHost app, string bookId)
     {
         app.Tap("Acheter le livre");
@@ -53,10 +62,7 @@ public class ReaderTests
     {
         var (app, _, _) = await ReaderWithBooks();
         await using var _app = app;
-        app.Tap("Acheter un livre");
-        await app.UntilText("Contes du fleuve");
-        app.Tap("Contes du fleuve");
-        await app.UntilPage(Details);
+        await OpenDetailsOf(app, "Contes du fleuve");
         await app.UntilText("Prix : 1500 FCFA");
         Assert.True(Shows(app, "Lire un extrait du livre") && Shows(app, "Acheter le livre") && !Shows(app, "Lire le livre"));
         app.Tap("Lire un extrait du livre");
@@ -79,15 +85,6 @@ public class ReaderTests
         ((IWebViewController)webView).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, webView.Source, "wave://capture/https://pay.example/checkout/42", WebNavigationResult.Success));
         var intent = Assert.Single(app.Activity.StartedActivities);
         Assert.Equal(("android.intent.action.VIEW", "https://pay.example/checkout/42"), (intent.Action, intent.Data.ToString()));
-    }
-
-    static async Task OpenDetailsOf(AppHost app, string title)
-    {
-        app.Tap("Acheter un livre");
-        await app.UntilText(title);
-        app.Tap(title);
-        await app.UntilPage(Details);
-        await AppHost.Until(() => Shows(app, "Acheter le livre") || Shows(app, "Lire le livre"), "the details' buttons");
     }
 
     [Fact]
