@@ -15,6 +15,9 @@ public sealed class AppHost : IAsyncDisposable
     public Phone Phone { get; private set; }
     public Android.App.Activity Activity { get; } = new();
 
+    /// <summary>The page that the shell's last ended navigation showed.</summary>
+    private Page? navigatedTo;
+
     public AppHost(BackendHost? backend = null, string? dataFolder = null)
     {
         Backend = backend ?? new BackendHost();
@@ -23,6 +26,9 @@ public sealed class AppHost : IAsyncDisposable
         Phone.Install();
         Android.App.Application.Context = Activity;
         Phone.Open(MauiProgram.CreateMauiApp(), Activity);
+        var shell = (Shell)Phone.Window!.Page!;
+        navigatedTo = shell.CurrentPage;
+        shell.Navigated += (sender, e) => navigatedTo = shell.CurrentPage;
     }
 
     /// <summary>A new app on the same phone data, as after a restart.</summary>
@@ -44,7 +50,8 @@ public sealed class AppHost : IAsyncDisposable
         }
     }
 
-    public Task UntilPage(string title) => Until(() => Title == title, $"the page '{title}' (now '{Title}')");
+    /// <summary>Waits until the page shows and the shell's navigation to it has ended.</summary>
+    public Task UntilPage(string title) => Until(() => Title == title && navigatedTo == Phone.CurrentPage, $"the page '{title}' (now '{Title}', navigated to '{navigatedTo?.Title}')");
 
     public Task UntilText(string text) => Until(() => Texts.Any(t => t.Contains(text)), $"the text '{text}' on '{Title}'");
 

@@ -29,6 +29,15 @@ public class ReaderTests
         await AppHost.Until(() => Shows(app, "Acheter le livre") || Shows(app, "Lire le livre"), "the details' buttons");
     }
 
+    /// <summary>The reader's document, once its viewer holds it.</summary>
+    static async Task<byte[]> ReadDocument(AppHost app)
+    {
+        await app.UntilPage("Lecture du Livre");
+        var viewer = app.Phone.CurrentPage!.FindByName<Syncfusion.Maui.PdfViewer.SfPdfViewer>("PdfViewer");
+        await AppHost.Until(() => viewer.DocumentStream != null, "the viewer's document");
+        return ((MemoryStream)viewer.DocumentStream!).ToArray();
+    }
+
     static async Task Pay(AppHost app, string bookId)
     {
         app.Tap("Acheter le livre");
@@ -66,9 +75,7 @@ public class ReaderTests
         await app.UntilText("Prix : 1500 FCFA");
         Assert.True(Shows(app, "Lire un extrait du livre") && Shows(app, "Acheter le livre") && !Shows(app, "Lire le livre"));
         app.Tap("Lire un extrait du livre");
-        await app.UntilPage("Lecture du Livre");
-        var viewer = app.Phone.CurrentPage!.FindByName<Syncfusion.Maui.PdfViewer.SfPdfViewer>("PdfViewer");
-        Assert.Equal("%PDF-extract"u8.ToArray(), ((MemoryStream)viewer.DocumentStream!).ToArray());
+        Assert.Equal("%PDF-extract"u8.ToArray(), await ReadDocument(app));
     }
 
     [Fact]
@@ -101,9 +108,7 @@ public class ReaderTests
         Assert.False(Shows(app, "Acheter le livre"));
 
         app.Tap("Lire le livre");
-        await app.UntilPage("Lecture du Livre");
-        var viewer = app.Phone.CurrentPage!.FindByName<Syncfusion.Maui.PdfViewer.SfPdfViewer>("PdfViewer");
-        Assert.Equal("%PDF-book"u8.ToArray(), ((MemoryStream)viewer.DocumentStream!).ToArray());
+        Assert.Equal("%PDF-book"u8.ToArray(), await ReadDocument(app));
         Assert.True(app.Activity.Window.Flags.HasFlag(Android.Views.WindowManagerFlags.Secure));
         var file = Assert.Single(Directory.GetFiles(app.Phone.FileSystem.AppDataDirectory, "*.enc", SearchOption.AllDirectories));
         Assert.DoesNotContain("%PDF", System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(file)));
@@ -115,8 +120,7 @@ public class ReaderTests
         // The server no longer has the book: a second read can only come from the local copy.
         await app.Backend.Send(HttpMethod.Delete, $"api/books/delete-book/{id}", author);
         app.Tap("Lire le livre");
-        await app.UntilPage("Lecture du Livre");
-        Assert.Equal("%PDF-book"u8.ToArray(), ((MemoryStream)app.Phone.CurrentPage!.FindByName<Syncfusion.Maui.PdfViewer.SfPdfViewer>("PdfViewer").DocumentStream!).ToArray());
+        Assert.Equal("%PDF-book"u8.ToArray(), await ReadDocument(app));
     }
 
     [Fact]
@@ -133,7 +137,7 @@ public class ReaderTests
         await app.UntilPage(Details);
         await AppHost.Until(() => Shows(app, "Lire le livre"), "the read button");
         app.Tap("Lire le livre");
-        await app.UntilPage("Lecture du Livre");
+        await ReadDocument(app);
         var local = new Alvalio.Services.LocalDatabaseService();
         await local.AddBookAsync((await local.GetPurchasedBooksAsync()).Single());
 
@@ -165,6 +169,7 @@ public class ReaderTests
         await using var _app = app;
         var application = (Application)app.Phone.App!;
         application.SendOnAppLinkRequestReceived(new Uri("https://library.example/share/book/unknown"));
+        await app.UntilPage("Livre partagé");
         await app.UntilText("Livre introuvable.");
         application.SendOnAppLinkRequestReceived(new Uri($"https://library.example/share/book/{id}"));
         await app.UntilPage(Details);
