@@ -58,7 +58,12 @@ void Show()
         Console.WriteLine("  " + string.Join("  ", shell.CurrentItem.Items.Select(t => $"[tab] {t.Title}")));
     foreach (var element in phone.Elements())
     {
-        var text = Phone.TextOf(element);
+        var text = element switch
+        {
+            Syncfusion.Maui.PdfViewer.SfPdfViewer viewer => viewer.DocumentStream is Stream document ? $"[pdf] document loaded, {document.Length} bytes" : "[pdf] no document",
+            WebView { Source: UrlWebViewSource { Url: string url } } => "[web] " + url,
+            _ => Phone.TextOf(element),
+        };
         if (string.IsNullOrWhiteSpace(text))
             continue;
         var kind = element switch
