@@ -100,12 +100,14 @@ public class AccountTests
         await app.Backend.Account("reader@example.sn", "Lecteur");
         await app.LogIn("reader@example.sn");
         await app.UntilPage(ReaderHome);
+        Assert.False(app.Phone.Preferences.ContainsKey("UserToken"));
+        Assert.NotNull(await app.Phone.SecureStorage.GetAsync("UserToken"));
         var restarted = app.Restart();
         Assert.Equal(ReaderHome, restarted.Title);
 
         restarted.Tap("Déconnexion");
         await restarted.UntilPage(Login);
-        Assert.False(restarted.Phone.Preferences.ContainsKey("UserToken"));
+        Assert.Null(await restarted.Phone.SecureStorage.GetAsync("UserToken"));
         Assert.Equal(Login, restarted.Restart().Title);
     }
 

@@ -50,6 +50,7 @@ public class AuthorTests
     [Fact]
     public async Task AddingABookSendsItsFieldsAndFiles()
     {
+        CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
         var (app, _) = await Author();
         await using var _app = app;
         app.Tap("Ajouter");
@@ -69,14 +70,14 @@ public class AuthorTests
         app.Type("Titre du livre", "Contes du fleuve");
         app.Type("Nom de l'auteur", "Awa Diop");
         app.Type("Description", "Des contes.");
-        app.Type("Prix", "1500");
+        app.Type("Prix", "1500,5");
         app.Tap("Ajouter");
 
         await app.UntilAlert("Le livre a été ajouté.");
         await app.UntilPage(Library);
         await app.UntilText("Contes du fleuve");
         var book = Assert.Single(app.Backend.Store.Books);
-        Assert.Equal(("Awa Diop", "Des contes.", 1500m), (book.AuthorName, book.Description, book.Price));
+        Assert.Equal(("Awa Diop", "Des contes.", 1500.5m), (book.AuthorName, book.Description, book.Price));
         Assert.Equal("%PDF-livre"u8.ToArray(), book.BookFile);
         Assert.Equal("%PDF-extrait"u8.ToArray(), book.ExtractFile);
         Assert.Equal("jpeg"u8.ToArray(), book.CoverFile);
@@ -85,6 +86,7 @@ public class AuthorTests
     [Fact]
     public async Task EditingABookKeepsTheFilesNotPicked()
     {
+        CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
         var (app, token) = await Author();
         await using var _app = app;
         await app.Backend.AddBook(token, "Contes", 1500);
@@ -95,7 +97,7 @@ public class AuthorTests
         await app.UntilText("Titre");
         Assert.Contains(": Contes", app.Texts);
         app.Type("Titre", "Contes du fleuve");
-        app.Type("Prix", "2500");
+        app.Type("Prix", "2500,5");
         app.Phone.FilePicker.NextPicks.Enqueue(File(app, "nouvel-extrait.pdf", "%PDF-nouveau"));
         app.Tap("Changer le fichier de l'extrait");
         await app.UntilText("nouvel-extrait.pdf");
@@ -104,9 +106,9 @@ public class AuthorTests
         await app.UntilAlert("Le livre a été modifié.");
         await app.UntilPage(Library);
         await app.UntilText("Contes du fleuve");
-        Assert.Contains(Price(2500), app.Texts);
+        Assert.Contains(Price(2500.5m), app.Texts);
         var book = Assert.Single(app.Backend.Store.Books);
-        Assert.Equal(("Contes du fleuve", 2500m), (book.Title, book.Price));
+        Assert.Equal(("Contes du fleuve", 2500.5m), (book.Title, book.Price));
         Assert.Equal("%PDF-nouveau"u8.ToArray(), book.ExtractFile);
         Assert.Equal("%PDF-book"u8.ToArray(), book.BookFile);
     }

@@ -46,7 +46,7 @@ public sealed class BackendHost : IAsyncDisposable
         {
             { new StringContent(title), "Title" },
             { new StringContent("Awa Diop"), "AuthorName" },
-            { new StringContent(price.ToString()), "Price" },
+            { new StringContent(price.ToString(System.Globalization.CultureInfo.InvariantCulture)), "Price" },
             { new ByteArrayContent("%PDF-book"u8.ToArray()), "BookFile", "book.pdf" },
             { new ByteArrayContent("%PDF-extract"u8.ToArray()), "ExtractFile", "extract.pdf" },
         };

@@ -129,7 +129,7 @@ public class ReaderTests
         var (app, _, id) = await ReaderWithBooks();
         await using var _app = app;
         await OpenDetailsOf(app, "Contes du fleuve");
-        await app.Backend.Send(HttpMethod.Post, $"api/purchase/initiate/{id}", app.Phone.Preferences.Get("UserToken", ""));
+        await app.Backend.Send(HttpMethod.Post, $"api/purchase/initiate/{id}", await app.Phone.SecureStorage.GetAsync("UserToken"));
         await Pay(app, id);
         await app.UntilText("Contes du fleuve");
         Assert.Single(app.Texts, "Contes du fleuve");

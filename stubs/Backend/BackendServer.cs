@@ -194,7 +194,7 @@ public static class BackendServer
             book.AuthorName = form["AuthorName"].ToString();
         if (form.ContainsKey("Price"))
         {
-            if (!decimal.TryParse(form["Price"].ToString().Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out var price) || price < 0)
+            if (!decimal.TryParse(form["Price"].ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out var price) || price < 0)
                 return "Le prix est invalide.";
             book.Price = price;
         }

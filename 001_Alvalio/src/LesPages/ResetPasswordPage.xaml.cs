@@ -32,13 +32,12 @@ namespace Alvalio.LesPages
             {
                 // Capture des valeurs des champs de saisie
                 string code = CodeEntry?.Text?.Trim();
-                // Passwords are trimmed like the code, so leading or trailing spaces are dropped
-                // before the match check and the submit.
-                string newPassword = NewPasswordEntry?.Text?.Trim();
-                string confirmPassword = ConfirmPasswordEntry?.Text?.Trim();
+                // Passwords are kept as typed, as the login sends them; only the code is trimmed.
+                string newPassword = NewPasswordEntry?.Text;
+                string confirmPassword = ConfirmPasswordEntry?.Text;
 
                 // Vérification des champs vides
-                if (string.IsNullOrEmpty(code) || string.IsNullOrEmpty(newPassword) || string.IsNullOrEmpty(confirmPassword))
+                if (string.IsNullOrEmpty(code) || string.IsNullOrWhiteSpace(newPassword) || string.IsNullOrWhiteSpace(confirmPassword))
                 {
                     await DisplayAlert("Erreur", "Tous les champs sont obligatoires.", "OK");
                     return;

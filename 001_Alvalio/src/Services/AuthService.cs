@@ -10,8 +10,8 @@ using Microsoft.Maui.ApplicationModel;
 namespace Alvalio.Services
 {
     /// <summary>
-    /// Wraps the auth endpoints of the backend and mirrors a successful login into Preferences, so
-    /// the session survives app restarts.
+    /// Wraps the auth endpoints of the backend and mirrors a successful login into Preferences, the
+    /// token into SecureStorage, so the session survives app restarts.
     /// </summary>
     public class AuthService
     {
@@ -140,7 +140,7 @@ namespace Alvalio.Services
                         UserRole = authResponse.Role;
 
                         // Stocker les informations utilisateur dans le stockage persistant
-                        Preferences.Set("UserToken", authResponse.Token);
+                        await SecureStorage.SetAsync("UserToken", authResponse.Token);
                         // Preferences.Set throws on a null string in MAUI, so a response missing
                         // userId, name or phone lands in the catch with "IsLoggedIn" still unset.
                         Preferences.Set("UserId", authResponse.UserId);
@@ -200,7 +200,7 @@ namespace Alvalio.Services
         public void Logout()
         {
             // Supprimer le token et le rôle stockés
-            Preferences.Remove("UserToken");
+            SecureStorage.Remove("UserToken");
             Preferences.Remove("UserRole");
             Preferences.Remove("UserName");
             Preferences.Remove("UserPhone");
@@ -246,7 +246,7 @@ namespace Alvalio.Services
                     if (authResponse != null && !string.IsNullOrEmpty(authResponse.Token) && !string.IsNullOrEmpty(authResponse.Role))
                     {
                         UserRole = authResponse.Role;
-                        Preferences.Set("UserToken", authResponse.Token);
+                        await SecureStorage.SetAsync("UserToken", authResponse.Token);
                         Preferences.Set("UserRole", authResponse.Role);
                         Preferences.Set("UserId", authResponse.UserId);
                         Preferences.Set("UserName", authResponse.Name);

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using Alvalio.Models;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Globalization;
 
 namespace Alvalio.Services
 {
@@ -25,14 +26,14 @@ namespace Alvalio.Services
         {
             try
             {
-                // Any failure, network or JSON, yields an empty list, so an empty catalogue and an
-                // error look the same.
+                // Any failure, network or JSON, reaches the caller, so an error is not shown as an
+                // empty catalogue.
                 var books = await _httpClient.GetFromJsonAsync<List<Book>>($"{BaseUrl}/all-books");
                 return books ?? new List<Book>();
             }
             catch
             {
-                return new List<Book>();
+                throw;
             }
         }
 
@@ -54,9 +55,8 @@ namespace Alvalio.Services
                 if (!string.IsNullOrEmpty(book.AuthorName))
                     multipartContent.Add(new StringContent(book.AuthorName), "AuthorName");
 
-                // Price uses the current culture, so 12.5 becomes "12,5" on a French device; the
-                // server must parse that format.
-                multipartContent.Add(new StringContent(book.Price.ToString()), "Price");
+                // Price uses the invariant culture, so 12.5 stays "12.5" on a French device too.
+                multipartContent.Add(new StringContent(book.Price.ToString(CultureInfo.InvariantCulture)), "Price");
 
                 if (book.BookFile != null)
                 {
@@ -104,12 +104,12 @@ namespace Alvalio.Services
         }
 
         /// <summary>
-        /// Reads the token from Preferences instead of taking it as a parameter; without a token it
+        /// Reads the token from SecureStorage instead of taking it as a parameter; without a token it
         /// returns false without any request.
         /// </summary>
         public async Task<bool> UpdateBookAsync(BookUpdateModel book)
         {
-            var token = Preferences.Get("UserToken", string.Empty);
+            var token = await SecureStorage.GetAsync("UserToken");
             if (string.IsNullOrEmpty(token))
                 return false;
 
@@ -124,7 +124,7 @@ namespace Alvalio.Services
                     form.Add(new StringContent(book.Description), "Description");
                 if (!string.IsNullOrEmpty(book.AuthorName))
                     form.Add(new StringContent(book.AuthorName), "AuthorName");
-                form.Add(new StringContent(book.Price.ToString()), "Price");
+                form.Add(new StringContent(book.Price.ToString(CultureInfo.InvariantCulture)), "Price");
 
                 if (book.BookFile != null)
                 {
@@ -194,11 +194,12 @@ namespace Alvalio.Services
         }
 
         /// <summary>
-        /// Only this read has no try/catch, so network and JSON errors reach the caller.
+        /// Only this read has no try/catch; like GetAllBooksAsync, it lets network and JSON errors
+        /// reach the caller.
         /// </summary>
         public async Task<List<Book>> GetBooksByAuthorAsync()
         {
-            var token = Preferences.Get("UserToken", string.Empty);
+            var token = await SecureStorage.GetAsync("UserToken");
             if (string.IsNullOrEmpty(token))
                 return new List<Book>();
 

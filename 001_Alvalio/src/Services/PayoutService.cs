@@ -5,7 +5,7 @@ using System.Net.Http.Headers;
 namespace Alvalio.Services
 {
     /// <summary>
-    /// Client for the author's payout history, with the token stored in Preferences.
+    /// Client for the author's payout history, with the token stored in SecureStorage.
     /// </summary>
     public class PayoutService
     {
@@ -19,7 +19,7 @@ namespace Alvalio.Services
             try
             {
                 var request = new HttpRequestMessage(HttpMethod.Get, AppSettings.ApiBaseUrl + "api/payout/history");
-                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", Preferences.Get("UserToken", string.Empty));
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", await SecureStorage.GetAsync("UserToken"));
                 var response = await _httpClient.SendAsync(request);
                 if (!response.IsSuccessStatusCode)
                     return new List<PayoutHistoryDto>();

@@ -6,7 +6,7 @@ namespace Alvalio.Services
 {
     /// <summary>
     /// Client for the purchase API; like BookService it uses its own HttpClient, and it takes the
-    /// token stored in Preferences at login.
+    /// token stored in SecureStorage at login.
     /// </summary>
     public class PurchaseService
     {
@@ -22,7 +22,7 @@ namespace Alvalio.Services
         private async Task<HttpResponseMessage> SendAsync(HttpMethod method, string url)
         {
             var request = new HttpRequestMessage(method, url);
-            var token = Preferences.Get("UserToken", string.Empty);
+            var token = await SecureStorage.GetAsync("UserToken");
             if (!string.IsNullOrEmpty(token))
                 request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
             return await _httpClient.SendAsync(request);

@@ -86,7 +86,7 @@ public class BookFormViewModel : BookFilesViewModel
                 CoverFile = Open(_coverFile),
             };
 
-            if (await _bookService.AddBookAsync(book, Preferences.Get("UserToken", string.Empty)))
+            if (await _bookService.AddBookAsync(book, await SecureStorage.GetAsync("UserToken") ?? string.Empty))
                 await ReturnToLibraryAsync("Le livre a été ajouté.");
         }
         finally
