@@ -33,10 +33,12 @@ namespace Syncfusion.Maui.PdfViewer
         /// <summary>
         /// Re-syncs the highlight from the viewer's mode on every IsVisible change, because the tap
         /// handler only tints the new item and never clears the old one. Any mode other than
-        /// Continuous is treated as page by page.
+        /// Continuous is treated as page by page. The background follows the theme's colour.
         /// </summary>
         private void PageSettingsLayoutView_PropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
+            if (e.PropertyName == nameof(PageSettingsLayoutViewBackgroundColor))
+                this.Background = PageSettingsLayoutViewBackgroundColor;
             if (e.PropertyName == "IsVisible" && this.Content is SfToolbar toolbar)
             {
                 // Relies on the toolbar being nested exactly three levels below the viewer; in any
