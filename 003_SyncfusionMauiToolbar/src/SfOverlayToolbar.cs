@@ -102,6 +102,7 @@ namespace Syncfusion.Maui.Toolbar
 			// With no back icon, no divider is drawn.
 			if (this.BackIcon == null)
 			{
+				canvas.RestoreState();
 				return;
 			}
 
