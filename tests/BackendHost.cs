@@ -18,6 +18,9 @@ public sealed class BackendHost : IAsyncDisposable
     public BackendHost()
     {
         App = BackendServer.Create(new[] { "--urls", "http://127.0.0.1:0" });
+        // The phone reaches the server over a network, so each answer takes a little time and
+        // does not arrive while the app is still in the step that asked for it.
+        App.Use(async (context, next) => { await Task.Delay(30); await next(context); });
         App.StartAsync().GetAwaiter().GetResult();
         Address = BackendServer.Address(App);
         Http = new HttpClient { BaseAddress = new Uri(Address) };
