@@ -55,11 +55,4 @@ namespace Syncfusion.Maui.PdfViewer
         {
         }
     }
-
-    /// <summary>
-    /// The dialog that picks a stamp; the page settings card keys its background colour to it.
-    /// </summary>
-    internal class StampViewDialog : ContentView
-    {
-    }
 }

@@ -113,7 +113,7 @@ namespace Syncfusion.Maui.PdfViewer
                     (pdfViewer.PageLayoutMode == PageLayoutMode.Single && item.Key == "PageByPage")))
                 {
                     selectedToolbarItem = pdfViewerToolbarItem;
-                    iconView = (pdfViewerToolbarItem.View) as Border;
+                    iconView = pdfViewerToolbarItem.View;
 
                     if (iconView != null && pdfViewer != null)
                     {

@@ -49,16 +49,16 @@ namespace Syncfusion.Maui.PdfViewer
                 string activeItemName = pdfViewer.PageLayoutMode == PageLayoutMode.Continuous ? "ContinuousPage" : "PageByPage";
                 string inactiveItemName = pdfViewer.PageLayoutMode == PageLayoutMode.Continuous ? "PageByPage" : "ContinuousPage";
 
-                var iconView = toolbar.Items?.OfType<SfToolbarItem>().FirstOrDefault(i => i.Name == activeItemName)?.View;
-                if (iconView != null)
+                var activeIconView = toolbar.Items?.OfType<SfToolbarItem>().FirstOrDefault(i => i.Name == activeItemName)?.View;
+                if (activeIconView != null)
                 {
-                    iconView.BackgroundColor = pdfViewer.MobileToolbarIconIsPressedColor;
+                    activeIconView.BackgroundColor = pdfViewer.MobileToolbarIconIsPressedColor;
                 }
 
-                var iconViewOne = toolbar.Items?.OfType<SfToolbarItem>().FirstOrDefault(i => i.Name == inactiveItemName)?.View;
-                if (iconViewOne != null)
+                var inactiveIconView = toolbar.Items?.OfType<SfToolbarItem>().FirstOrDefault(i => i.Name == inactiveItemName)?.View;
+                if (inactiveIconView != null)
                 {
-                    iconViewOne.BackgroundColor = Colors.Transparent;
+                    inactiveIconView.BackgroundColor = Colors.Transparent;
                 }
             }
         }
@@ -67,7 +67,7 @@ namespace Syncfusion.Maui.PdfViewer
         /// The default colour applies until a theme resource is bound in OnControlThemeChanged.
         /// </summary>
         private static readonly BindableProperty PageSettingsLayoutViewBackgroundColorProperty = BindableProperty.Create(nameof(PageSettingsLayoutViewBackgroundColor),
-            typeof(Color), typeof(StampViewDialog), Color.FromArgb("#F7F2FB"));
+            typeof(Color), typeof(PageSettingsLayoutView), Color.FromArgb("#F7F2FB"));
 
         internal Color PageSettingsLayoutViewBackgroundColor
         {

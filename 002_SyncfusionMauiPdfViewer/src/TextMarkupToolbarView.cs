@@ -114,13 +114,13 @@ namespace Syncfusion.Maui.PdfViewer
         {
             foreach (var kvp in ToolbarIconsItems)
             {
-                ToolbarButtonIcon shapeButtonIcon = new ToolbarButtonIcon(kvp.Value.Item1, kvp.Value.Item2, null);
+                ToolbarButtonIcon markupButtonIcon = new ToolbarButtonIcon(kvp.Value.Item1, kvp.Value.Item2, null);
                 // The back entry never becomes a toolbar item. It is used as the overlay's back
                 // icon and handled by its own tap recognizer, so the item tap handler never
                 // receives it.
                 if (kvp.Key.Equals("TextMarkupToolbarBackIcon") && this.OverlayToolbar != null)
                 {
-                    this.OverlayToolbar.BackIcon = shapeButtonIcon;
+                    this.OverlayToolbar.BackIcon = markupButtonIcon;
                     if (this.pdfViewer.FlowDirection == FlowDirection.RightToLeft)
                     {
                         // In right-to-left layouts the back arrow is turned 180 degrees so it
@@ -136,19 +136,19 @@ namespace Syncfusion.Maui.PdfViewer
                 {
                     // Tablets get wider side margins (49 each side) than phones (16 left, 20
                     // right), which spreads the four tools across the bar.
-                    shapeButtonIcon.Margin = DeviceInfo.Current.Idiom == DeviceIdiom.Tablet ? new Thickness(49, 12, 49, 12) : new Thickness(16, 12, 20, 12);
+                    markupButtonIcon.Margin = DeviceInfo.Current.Idiom == DeviceIdiom.Tablet ? new Thickness(49, 12, 49, 12) : new Thickness(16, 12, 20, 12);
                     // Each tool is registered twice with the same view: once in the overlay, which
                     // displays it, and once in Items. The key becomes the item name that
                     // TextMarkupToolbar_Tapped matches on, so the two must stay identical.
                     OverlayToolbar?.Items?.Add(new SfToolbarItem
                     {
-                        View = shapeButtonIcon,
+                        View = markupButtonIcon,
                         Alignment = ToolbarItemAlignment.Right,
                         Name = kvp.Key,
                     });
 
-                    ToolbarItem screenshotToolbarItem = new ToolbarItem(shapeButtonIcon, kvp.Key);
-                    Items?.AddExistingItem(screenshotToolbarItem);
+                    ToolbarItem markupToolbarItem = new ToolbarItem(markupButtonIcon, kvp.Key);
+                    Items?.AddExistingItem(markupToolbarItem);
                 }
             }
 
@@ -190,7 +190,7 @@ namespace Syncfusion.Maui.PdfViewer
         /// <param name="e">An object that contains the event data</param>
         private void TextMarkupToolbar_Touch(object? sender, ToolbarItemTouchInteractionEventArgs e)
         {
-            View? item = e?.ToolbarItem?.View as View;
+            View? item = e?.ToolbarItem?.View;
 
             // Only Pressed highlights the item. Every other pointer action, such as release or
             // cancel, resets it to transparent, so a highlight never sticks.
