@@ -164,8 +164,8 @@ namespace Syncfusion.Maui.Toolbar
 				return new Size();
 			}
 
-			// An unbounded width falls back to 188 so rows still get a finite width.
-			double availableWidth = double.IsFinite(widthConstraint) ? widthConstraint : 188;
+			// An unbounded width falls back to the popup's width so rows still get a finite width.
+			double availableWidth = double.IsFinite(widthConstraint) ? widthConstraint : SfToolbar.MoreItemsPopupWidth;
 			double totalHeight = 0;
 			double availableItemHeight = 40;
 			const double separatorMargin = 10;
@@ -236,7 +236,7 @@ namespace Syncfusion.Maui.Toolbar
 				{
 					var view = item.Value;
 
-					if (view.Bounds.Contains((Point)selectedPoint))
+					if (view.Bounds.Contains(selectedPoint))
 					{
 						return item.Key;
 					}

@@ -18,7 +18,7 @@ namespace Syncfusion.Maui.Toolbar
 		/// </summary>
 		private const double BackIconExtent = 57;
 		private const double DefaultItemExtent = 48;
-		private const double MoreItemsPopupWidth = 188;
+		internal const double MoreItemsPopupWidth = 188;
 
 		private View? backIcon;
 		private ToolbarIconButton? moreButton;
