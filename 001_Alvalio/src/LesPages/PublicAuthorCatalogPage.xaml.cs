@@ -102,9 +102,8 @@ public partial class PublicAuthorCatalogPage : ContentPage
                 OnPropertyChanged(nameof(EmptyMessage));
             }
         }
-        catch (Exception ex)
+        catch (Exception)
         {
-            _ = ex;
             EmptyMessage = "Erreur lors du chargement.";
             OnPropertyChanged(nameof(EmptyMessage));
             await DisplayAlert("Erreur", "Impossible de charger le catalogue de l'auteur.", "OK");

@@ -184,8 +184,7 @@ namespace Alvalio.Services
                 var content = await response.Content.ReadAsStringAsync();
                 // Newtonsoft is used here while GetAllBooksAsync uses System.Text.Json, so Book
                 // must bind under both serializers.
-                var book = JsonConvert.DeserializeObject<Book>(content);
-                return book;
+                return JsonConvert.DeserializeObject<Book>(content);
             }
             catch
             {
@@ -217,8 +216,7 @@ namespace Alvalio.Services
         {
             try
             {
-                var baseUrl = $"{BaseUrl}/public-author-books/{authorId}";
-                var response = await _httpClient.GetAsync(baseUrl);
+                var response = await _httpClient.GetAsync($"{BaseUrl}/public-author-books/{authorId}");
                 if (!response.IsSuccessStatusCode)
                     return new List<Book>();
 
